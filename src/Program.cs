@@ -34,17 +34,25 @@ namespace LxiWebpageDataMigrationTool
                 string serviceData = Path.Combine(serviceFolder, "LxiData.xml");
                 if (!File.Exists(serviceData))
                 {
-                    // Create the folder if it does not exist.
-                    Directory.CreateDirectory(serviceFolder).GetAccessControl();
+                    // Create the folder if it does not exist; access control is only there on Windows.
+                    bool isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                    DirectoryInfo serviceDirectory = Directory.CreateDirectory(serviceFolder);
+                    if (isWindows)
+                    {
+                        serviceDirectory.GetAccessControl();
+                    }
 
                     // Copy the file from this service deploy location.
                     File.Copy(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "LxiData.xml"),
                         serviceData);
-                    FileSecurity fileSecurity = new FileSecurity();
-                    fileSecurity.AddAccessRule(new FileSystemAccessRule("USERS", FileSystemRights.FullControl, AccessControlType.Allow));
-                    // This right is required for the user secret to work.
-                    fileSecurity.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.FullControl, AccessControlType.Allow));
-                    File.SetAccessControl(serviceData, fileSecurity);
+                    if (isWindows)
+                    {
+                        FileSecurity fileSecurity = new FileSecurity();
+                        fileSecurity.AddAccessRule(new FileSystemAccessRule("USERS", FileSystemRights.FullControl, AccessControlType.Allow));
+                        // This right is required for the user secret to work.
+                        fileSecurity.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.FullControl, AccessControlType.Allow));
+                        File.SetAccessControl(serviceData, fileSecurity);
+                    }
 
                     // Migrate the data.
                     LxiDataMigrate();
