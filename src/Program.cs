@@ -48,7 +48,7 @@ namespace LxiWebpageDataMigrationTool
                     if (isWindows)
                     {
                         FileSecurity fileSecurity = new FileSecurity();
-                        fileSecurity.AddAccessRule(new FileSystemAccessRule("USERS", FileSystemRights.FullControl, AccessControlType.Allow));
+                        fileSecurity.AddAccessRule(new FileSystemAccessRule("USERS", FileSystemRights.Read, AccessControlType.Allow));
                         // This right is required for the user secret to work.
                         fileSecurity.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.FullControl, AccessControlType.Allow));
                         File.SetAccessControl(serviceData, fileSecurity);
@@ -175,14 +175,15 @@ namespace LxiWebpageDataMigrationTool
                             networkConf = new ReflectedNetworkConfiguration(ncObj);
                         }
                     }
-                    dataMgr = LxiDataManager.Instance;
-                    // Step 7: Store objects as necessary.
-                    StoreWebpageInformation(webpageInformation, lxiConfiguration);
-                    StoreLxiConfiguration(lxiConfiguration);
-                    StoreStaticIPSettings(staticIpSettings);
-                    StoreMdnsMediator(mdnsMediator);
-                    StoreNetworkConfiguration(networkConf);
                 }
+
+                dataMgr = LxiDataManager.Instance;
+                // Step 7: Store objects as necessary.
+                StoreWebpageInformation(webpageInformation, lxiConfiguration);
+                StoreLxiConfiguration(lxiConfiguration);
+                StoreStaticIPSettings(staticIpSettings);
+                StoreMdnsMediator(mdnsMediator);
+                StoreNetworkConfiguration(networkConf);
             }
         }
 
@@ -300,7 +301,7 @@ namespace LxiWebpageDataMigrationTool
                         {
                             if (string.IsNullOrEmpty(lxiConfiguration.LxiDefaultPassword))
                             {
-                                if (lxiConfiguration.LxiManufacturerName.Equals("keysight"))
+                                if (lxiConfiguration.LxiManufacturerName.Equals("keysight", StringComparison.OrdinalIgnoreCase))
                                 {
                                     dataMgr.SetPassword("keysight");
                                     dataMgr.PasswordHashDefault = dataMgr.PasswordHash;

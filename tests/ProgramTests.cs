@@ -116,6 +116,7 @@ namespace LxiWebpageDataMigrationTool.Tests
         [InlineData("Keysight", null, "keysight", true)]
         [InlineData("None", null, "keysight", false)]
         [InlineData("Custom", "s3cret", "s3cret", true)]
+        [InlineData("Custom", null, "keysight", true)]
         public void DefaultPasswordAndInterfaceRules(string defaultPassword, string lxiDefaultPassword, string expectedPassword, bool checkingEnabled)
         {
             // Registered under SOFTWARE\Agilent alone, without SCPI.
@@ -123,6 +124,7 @@ namespace LxiWebpageDataMigrationTool.Tests
                 @"SOFTWARE\Agilent",
                 new XElement("DefaultWebpagePassword", defaultPassword),
                 new XElement("LxiDefaultPassword", lxiDefaultPassword),
+                new XElement("LxiManufacturerName", "Keysight"),
                 new XElement("SupportsScpi", false),
                 new XElement("SupportsGpib", true),
                 new XElement("SupportsUsb", true));
