@@ -30,7 +30,7 @@ namespace LxiWebpageDataMigrationTool
                 // The last part of the string is the application base.
                 string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 string companyBase = @"Keysight\Application Services";
-                string serviceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), companyBase);
+                string serviceFolder = Path.Combine(appData, companyBase);
                 string serviceData = Path.Combine(serviceFolder, "LxiData.xml");
                 if (!File.Exists(serviceData))
                 {
@@ -74,7 +74,7 @@ namespace LxiWebpageDataMigrationTool
                 EventLogHelper.WriteEntry(eventMessage, EventLogEntryType.Warning, 4);
             }
 
-            System.Console.WriteLine(eventMessage);
+            Console.WriteLine(eventMessage);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace LxiWebpageDataMigrationTool
 
             if (string.IsNullOrEmpty(iWebpageInfoAssembly))
             {
-                using (RegistryKey baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 using (RegistryKey acclWebKey = baseKey.OpenSubKey("SOFTWARE\\Agilent\\ACCL\\LXI Web"))
                 {
                     if (acclWebKey != null)
@@ -158,7 +158,7 @@ namespace LxiWebpageDataMigrationTool
                 {
                     // Construct the ReflectedMdnsMediator if the same Lxi library was referenced by the instrument app.
                     Type mdnsMediatorType = Assembly.LoadFrom(materialPath + @"\Agilent.Cdf.Api.Lxi.dll").GetTypes().First(t => t.Name == "MdnsMediator");
-                    object mmObj = mdnsMediatorType.GetConstructors(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)[0].Invoke(new object[0]);
+                    object mmObj = mdnsMediatorType.GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)[0].Invoke(new object[0]);
                     if (mmObj != null)
                     {
                         mdnsMediator = new ReflectedMdnsMediator(mmObj);
@@ -168,7 +168,7 @@ namespace LxiWebpageDataMigrationTool
                     {
                         // Construct the ReflectedNetworkConfiguration if SystemManagement assembly present.
                         Type networkConfType = Assembly.LoadFrom(materialPath + @"\Agilent.Cdf.Api.SystemManagement.dll").GetTypes().First(t => t.Name == "NetworkConfiguration");
-                        object ncObj = networkConfType.GetConstructors(System.Reflection.BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)[0].Invoke(new object[0]);
+                        object ncObj = networkConfType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)[0].Invoke(new object[0]);
                         object getSuccess = networkConfType.GetMethod("Retrieve").Invoke(ncObj, new object[0]);
                         if (ncObj != null && (bool)getSuccess)
                         {
@@ -193,7 +193,7 @@ namespace LxiWebpageDataMigrationTool
             {
                 informationSources += " NetworkConfig";
                 // Migrate host name.
-                if (!string.IsNullOrEmpty(networkConf.HostName) && true)
+                if (!string.IsNullOrEmpty(networkConf.HostName))
                 {
                     dataMgr.HostName = networkConf.HostName;
                 }
