@@ -178,7 +178,7 @@ namespace LxiWebpageDataMigrationTool
                 }
 
                 dataMgr = LxiDataManager.Instance;
-                // Step 7: Store objects as necessary.
+                // Step 3: Store objects as necessary.
                 StoreWebpageInformation(webpageInformation, lxiConfiguration);
                 StoreLxiConfiguration(lxiConfiguration);
                 StoreStaticIPSettings(staticIpSettings);
